@@ -182,6 +182,11 @@ namespace CYBERO.MobileMaui
            
 
         }
+        public static bool IsConnectedToInternet()
+        {
+            return Connectivity.Current.NetworkAccess == NetworkAccess.Internet;
+        }
+
         public static void SavePreferenceUserSettingDetails()
         {
             var settings = JsonConvert.SerializeObject(UserSettingDetails);

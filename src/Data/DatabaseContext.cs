@@ -38,14 +38,13 @@ public class DatabaseContext
 
     public async Task<List<T>> GetItemsAsync<T>(Func<T, bool> predicate) where T : DBBase, new()
     {
-        // The predicate is a Func, so the whole table is loaded synchronously and filtered in
-        // memory.
-        return await Task.FromResult(_database.Table<T>().ToList().Where(predicate).ToList());
+        // The predicate is a Func, so the whole table is loaded and filtered in memory.
+        return (await _database.Table<T>().ToListAsync()).Where(predicate).ToList();
     }
 
     public async Task<List<T>> ValidateItemsAsync<T>(Func<T, bool> predicate) where T : DBBase, new()
     {
-        return await Task.FromResult(_database.Table<T>().ToList().Where(predicate).ToList());
+        return (await _database.Table<T>().ToListAsync()).Where(predicate).ToList();
     }
 
     public async Task DeleteAllItemsAsync<T>(string sql) where T : DBBase, new()
@@ -65,6 +64,11 @@ public class DatabaseContext
         // Each item reads the clock separately, so ticks may differ slightly across the list.
         items.ForEach(x => x.Fechamod = DateTime.UtcNow.Ticks);
         await _database.UpdateAllAsync(items);
+    }
+
+    public async Task DeleteItemAsync<T>(T item) where T : DBBase, new()
+    {
+        await _database.DeleteAsync(item);
     }
 
     public async Task AddItemAsync<T>(T item) where T : DBBase, new()

@@ -129,7 +129,7 @@ public class SyncExternalExpensesTaskHelper : ISyncExternalExpensesTaskHelper
         List<Expense> updateExpenses = new List<Expense>();
 
         //Tomar para la comparación solo el user actual
-        if (App.UserSettingDetails.IdUsuario is not null)
+        if (App.UserSettingDetails?.IdUsuario is not null)
         {
             externalExpenses.ForEach(externalExpense =>
             {
@@ -164,7 +164,7 @@ public class SyncExternalExpensesTaskHelper : ISyncExternalExpensesTaskHelper
                         // Only these fields are overwritten; Fecha, Tipo and the rest of the local
                         // row are kept.
                         expense.Monto = externalExpense.Total;
-                        expense.Moneda = externalExpense.IdMonedaOrigen;
+                        expense.IdMoneda = externalExpense.IdMonedaOrigen;
                         expense.Observacion = externalExpense.Observacion;
                         expense.URLOrigen = externalExpense.URLOrigen;
                         expense.Titulo = externalExpense.Titulo;
@@ -186,7 +186,7 @@ public class SyncExternalExpensesTaskHelper : ISyncExternalExpensesTaskHelper
                 // after both.
                 await _cacheContextspSync.CreateExternalExpensesBatch(newExpenses.Union(updateExpenses).Union(deleteExpenses).ToList(), App.UserSettingDetails.IdUsuario);
                 await _syncHelper.PushLocalExpenses();
-                WeakReferenceMessenger.Default.Send(new UpdateExpensesListMessage());
+                WeakReferenceMessenger.Default.Send(new UpdateExpensesListMessage(null));
             }
         }
     }

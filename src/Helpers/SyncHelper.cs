@@ -48,6 +48,38 @@ namespace CYBERO.MobileMaui.Helpers
         }
 
         /// <summary>
+        /// Pushes the user's unsynced rows; a failure stops the push and reaches the caller.
+        /// </summary>
+        public async Task PushLocalExpenses()
+        {
+                //get non synchonized
+                var expensesnotSync = (await _context.GetItemsAsync<Expense>(x => x.IdUsuario == App.UserSettingDetails.IdUsuario
+                                                    && ((x.Synced == false && x.ServerIdGasto > 0) || (x.ServerIdGasto == 0 && x.Deleted == false))
+                                                    )).ToList();
+                
+                foreach (var expense in expensesnotSync)
+                {
+                    // Deletions always go through SendExpense, even for scanned rows.
+                    if (!expense.ScanImage || expense.Deleted)
+                    {
+                        await _expenseService.SendExpense(expense);
+                    }
+                    else
+                    {
+                        await _expenseService.ScanExpense(expense);
+                    }
+                }
+        }
+
+        /// <summary>
+        /// Removes the local row only.
+        /// </summary>
+        public async Task DeleteOfflineExpense(Expense expense)
+        {
+            await _context.DeleteItemAsync(expense);
+        }
+
+        /// <summary>
         /// Order matters: push local changes first, then pull server changes, then download images.
         /// Images are still fetched when the earlier steps fail.
         /// </summary>
@@ -89,26 +121,10 @@ namespace CYBERO.MobileMaui.Helpers
                     WeakReferenceMessenger.Default.Send(new UpdateDashboardMessage(null));
                 }
                 catch (Exception){}
-                //get non synchonized
-                var expensesnotSync = (await _context.GetFilteredAsync<Expense>(x => x.IdUsuario == App.UserSettingDetails.IdUsuario
-                                                    && ((x.Synced == false && x.ServerIdGasto > 0) || (x.ServerIdGasto == 0 && x.Deleted == false))
-                                                    )).ToList();
-                
-                foreach (var expense in expensesnotSync)
-                {
-                    // Deletions always go through SendExpense, even for scanned rows.
-                    if (!expense.ScanImage || expense.Deleted)
-                    {
-                        await _expenseService.SendExpense(expense);
-                    }
-                    else
-                    {
-                        await _expenseService.ScanExpense(expense);
-                    }
-                }
+                await PushLocalExpenses();
 
-                // The result is reassigned but not read again.
-                expensesnotSync = (await _context.GetFilteredAsync<Expense>(x => x.IdUsuario == App.UserSettingDetails.IdUsuario
+                // The result is not read again.
+                var expensesnotSync = (await _context.GetItemsAsync<Expense>(x => x.IdUsuario == App.UserSettingDetails.IdUsuario
                                                         && (x.Synced == false || x.ServerIdGasto == 0))).ToList();
                 
                 var results = await _expenseService.GetExpensesUpdated(App.UserSettingDetails.LastSyncCloud);
@@ -116,7 +132,7 @@ namespace CYBERO.MobileMaui.Helpers
                 foreach (var expense in expenses)
                 {
                     // Matches local rows by the server id held in ID.
-                    var expenseFound = (await _context.GetFilteredAsync<Expense>(x => x.ServerIdGasto == expense.ID)).FirstOrDefault();
+                    var expenseFound = (await _context.GetItemsAsync<Expense>(x => x.ServerIdGasto == expense.ID)).FirstOrDefault();
                     if (expenseFound == null)
                     {
                         if (expense.Deleted == false)
@@ -211,7 +227,7 @@ namespace CYBERO.MobileMaui.Helpers
                 WeakReferenceMessenger.Default.Send(new UpdateExpensesListMessage(null));
             }
             // Rows with a server image URL missing either size.
-            var expensesWithoutImg = (await _context.GetFilteredAsync<Expense>(x => x.IdUsuario == App.UserSettingDetails.IdUsuario
+            var expensesWithoutImg = (await _context.GetItemsAsync<Expense>(x => x.IdUsuario == App.UserSettingDetails.IdUsuario
                                                     && x.Deleted == false && x.ImagenUrl != null && x.ImagenUrl != "" && (x.ImagenBigDownloaded == false || x.ImagenSmallDownloaded == false))).ToList();
             foreach (var expense in expensesWithoutImg)
             {

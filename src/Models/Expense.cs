@@ -5,7 +5,7 @@ namespace CYBERO.MobileMaui.Models
     /// <summary>
     /// Local expense row; Guid is the SQLite key, while ID holds the server id only in memory.
     /// </summary>
-    public class Expense
+    public class Expense : DBBase
     {
         private short _source = 0;
         private string _imagen = "";
@@ -16,6 +16,8 @@ namespace CYBERO.MobileMaui.Models
         /// </summary>
         [Ignore]
         public long ID { get; set; }
+
+        public int Id { get; set; }
 
         /// <summary>
         /// Generated as IdUsuario followed by a new Guid when empty, so keys from different users
@@ -184,6 +186,14 @@ namespace CYBERO.MobileMaui.Models
         public bool Synced { get; set; }
 
         public bool Scanning { get; set; }
+
+        public int Status { get; set; }
+
+        public string URLOrigen { get; set; }
+
+        public string Titulo { get; set; }
+
+        public string NombreOrigen { get; set; }
 
         [Ignore]
         public bool ShowManuallyText

@@ -67,6 +67,7 @@ namespace CYBERO.MobileMaui.Models
         public bool ShowMagicScanHelpFirstTime { get; set; }
         public bool ShowMagicScan { get; set; }
         public bool ShowRendTcNew { get; set; }
+        public bool SyncGastosExternos { get; set; }
 
         /// <summary>
         /// Index of the last news item the user has seen.

@@ -1,8 +1,6 @@
-using Microsoft.Maui.Controls.Xaml;
 
 namespace CYBERO.MobileMaui.Themes;
 
-[XamlFilePath("Themes/LightTheme.xaml")]
 public partial class LightTheme : ResourceDictionary
 {
 	public LightTheme()

@@ -5,7 +5,7 @@ using CYBERO.MobileMaui.Data;
 using CYBERO.MobileMaui.Models;
 using CYBERO.MobileMaui.Helpers;
 using CYBERO.MobileMaui.Resources.Translations;
-using CommunityToolkit.Maui.Views;
+using CYBERO.MobileMaui.Views;
 using CYBERO.MobileMaui.Messages;
 using CommunityToolkit.Mvvm.Messaging;
 using System.Web;

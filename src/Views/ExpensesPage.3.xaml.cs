@@ -1,4 +1,5 @@
 using CommunityToolkit.Maui.Behaviors;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Controls.Shapes;
 using CYBERO.MobileMaui.Models;
 using CYBERO.MobileMaui.Resources.Translations;
@@ -16,12 +17,13 @@ public partial class ExpensesPage : ContentPage
 
         BindingContext = viewModel;
         this.viewModel = viewModel;
+        WeakReferenceMessenger.Default.Register<PushNotificationReceived>(this, OnPushNotificationReceived);
     }
 
     /// <summary>
     /// Builds one expense card and is called once per item, so every view here is new for each
-    /// card. The "ExpenseItem" style and "NegateBooleanConverter" must be in this page's Resources,
-    /// or the lookup throws.
+    /// card. The "ExpenseItem" style is looked up on the page, then in the application;
+    /// "NegateBooleanConverter" must be in this page's Resources, or the lookup throws.
     /// </summary>
     public object LoadDataTemplate()
     {
@@ -31,7 +33,7 @@ public partial class ExpensesPage : ContentPage
             Padding = new Thickness(0, 0),
             VerticalOptions = LayoutOptions.Start,
 
-            Style = (Style)this.Resources["ExpenseItem"],
+            Style = (Style)FindResource("ExpenseItem"),
 
             StrokeShape = new RoundRectangle { CornerRadius = 15 },
             Shadow = new Shadow
@@ -97,7 +99,7 @@ public partial class ExpensesPage : ContentPage
             Padding = new Thickness(5, 5),
             Content = manualLabel,
         };
-        manualFrame.SetDynamicResource(Frame.BorderColorProperty, "PrimaryColor");
+        manualFrame.SetDynamicResource(Microsoft.Maui.Controls.Frame.BorderColorProperty, "PrimaryColor");
 
         var syncLabel = new Label
         {

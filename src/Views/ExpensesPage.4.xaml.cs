@@ -9,12 +9,6 @@ namespace CYBERO.MobileMaui.Views;
 /// </summary>
 public partial class ExpensesPage : ContentPage
 {
-    public ExpensesPage(ExpensesViewModel viewModel)
-    {
-        InitializeComponent();
-        BindingContext = viewModel;
-    }
-    
     /// <summary>
     /// Before layout, Height is -1, so this returns -0.8.
     /// </summary>

@@ -1,9 +1,6 @@
 using System;
-using CommunityToolkit.Maui.Converters;
 using CommunityToolkit.Maui.Behaviors;
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Animations;
-using CommunityToolkit.Maui.Views;
 using CYBERO.MobileMaui.ViewModels;
 using Microsoft.Maui.Converters;
 using CYBERO.MobileMaui.Converters;

@@ -3,7 +3,6 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace CYBERO.MobileMaui
 {
-    [XamlFilePath("Styles\\Styles.xaml")]
     public partial class Styles : ResourceDictionary
     {
         public Styles()

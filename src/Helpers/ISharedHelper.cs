@@ -1,0 +1,8 @@
+namespace CYBERO.MobileMaui.Helpers
+{
+    public interface ISharedHelper
+    {
+        Task LoginSaml(string content);
+        Task Logout();
+    }
+}

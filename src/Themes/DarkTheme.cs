@@ -1,0 +1,9 @@
+namespace CYBERO.MobileMaui.Themes;
+
+public partial class DarkTheme : ResourceDictionary
+{
+	public DarkTheme()
+	{
+		InitializeComponent();
+	}
+}
