@@ -56,8 +56,11 @@ public partial class CameraPageViewModel : BaseViewModel, IQueryAttributable
         await cameraView.StartCameraAsync();
     }
 
+    /// <summary>
+    /// Goes back without a photo; the form underneath keeps what was typed.
+    /// </summary>
     [RelayCommand]
-    async Task Close() => await Shell.Current.GoToAsync("..");
+    async Task Close() => await Shell.Current.GoToAsync("..?loadData=false");
 
     [RelayCommand]
     async Task Help() => await PopupAction.DisplayPopup(new MagicScanHelpPopup());

@@ -54,12 +54,12 @@ public partial class ExpensesViewModel : BaseViewModel
     }
 
     /// <summary>
-    /// Pull to refresh: the sync, then the external expenses; each reloads the list when done.
+    /// Pull to refresh (the pull sets IsRefreshing): the sync, then the external expenses; each
+    /// reloads the list when done.
     /// </summary>
     [RelayCommand]
     async Task Refresh()
     {
-        IsRefreshing = true;
         await _syncHelper.Sync();
         await _syncExternalHelper.GetExternal();
         IsRefreshing = false;

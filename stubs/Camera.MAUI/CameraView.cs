@@ -35,7 +35,7 @@ namespace Camera.MAUI
             // The device lists its cameras once the view is on a page.
             if (Parent == null || Cameras.Count > 0) return;
             if (File.Exists(ImageFile ?? "")) Cameras.Add(new CameraInfo { Name = "Back camera" });
-            CamerasLoaded?.Invoke(this, EventArgs.Empty);
+            Dispatcher.Dispatch(() => CamerasLoaded?.Invoke(this, EventArgs.Empty));
         }
 
         public Task StartCameraAsync() => Task.CompletedTask;

@@ -37,7 +37,7 @@ public class Commands(Phone phone)
                 case "hold": Phone.Run(() => Touch(int.Parse(arg), true)); break;
                 case "link": WeakReferenceMessenger.Default.Send(new DeepLinkReceived(arg)); break;
                 case "push": WeakReferenceMessenger.Default.Send(new PushNotificationReceived(arg)); break;
-                case "web": Phone.Run(() => WebViewOf(Page)?.Navigate(arg)); break;
+                case "web": Phone.Run(() => (WebViewOf(Page) ?? throw new InvalidOperationException("no web view on this page")).Navigate(arg)); break;
                 case "theme":
                     Phone.Theme = arg == "dark" ? AppTheme.Dark : AppTheme.Light;
                     Phone.Run(() => phone.Application.ThemeChanged());
@@ -46,7 +46,7 @@ public class Commands(Phone phone)
                 default: Console.WriteLine($"unknown command {parts[0]}"); break;
             }
         }
-        catch (Exception ex) { Console.WriteLine($"[error] {ex.GetType().Name}: {ex.Message}"); }
+        catch (Exception ex) { Console.WriteLine($"[error] {ex}"); }
         Phone.Settle();
         Phone.Run(AttachWebViews);
         Phone.Settle();
