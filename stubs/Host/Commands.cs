@@ -59,7 +59,7 @@ public class Commands(Phone phone)
         Console.WriteLine($"route: {Shell.Current.CurrentState.Location}");
         Console.WriteLine($"page: {page?.GetType().Name} \"{page?.Title}\"");
         if (Shell.Current.FlyoutHeader is View header)
-            Console.WriteLine("flyout: " + string.Join(" | ", Texts(header)));
+            Console.WriteLine("flyout: " + string.Join(" | ", Texts(header)) + string.Concat(Descendants(Shell.Current.FlyoutFooter as Element).OfType<Button>().Select(f => $" | button \"{f.Text}\"")));
         var vm = page?.BindingContext;
         if (vm != null)
         {
@@ -150,11 +150,11 @@ public class Commands(Phone phone)
     {
         var parts = arg.Split(' ');
         var vm = Page.BindingContext;
-        var parameter = parts.Length > 1 ? Item(int.Parse(parts[1])) : null;
+        var parameter = parts.Length == 2 && int.TryParse(parts[1], out var index) ? Item(index) : null;
         var command = vm?.GetType().GetProperty(parts[0])?.GetValue(vm) as ICommand
             ?? vm?.GetType().GetProperty(parts[0] + "Command")?.GetValue(vm) as ICommand
             ?? Page.ToolbarItems.FirstOrDefault(t => t.Text == arg)?.Command;
-        var button = Descendants(Page).OfType<Button>().FirstOrDefault(b => b.Text == arg);
+        var button = Descendants(Page).Concat(Descendants(Shell.Current.FlyoutFooter as Element)).OfType<Button>().FirstOrDefault(b => b.Text == arg);
         // Else a view with a tap gesture that shows this text.
         var tapped = Descendants(Page).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && Texts(v).Contains(arg));
         if (command != null) command.Execute(parameter);

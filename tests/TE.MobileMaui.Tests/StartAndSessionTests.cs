@@ -86,8 +86,7 @@ public class StartAndSessionTests
     public void Logout_FromFlyoutFooter_ShowsLoginAndRestartStaysLoggedOut()
     {
         var phone = SignedIn("bye@example.com");
-        Phone.Run(() => ((Button)((ContentView)Shell.Current.FlyoutFooter).Content).Command.Execute(null));
-        Phone.Settle();
+        phone.Do("tap Cerrar sesión");
         Assert.IsType<LoginPage>(Current);
         Assert.False(Preferences.ContainsKey("UserSettingDetails"));
         Start(phone.Data);
