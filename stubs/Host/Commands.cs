@@ -29,7 +29,7 @@ public class Commands(Phone phone)
             {
                 case "quit": return false;
                 case "show": Phone.Run(Show); break;
-                case "go": Phone.Run(() => Shell.Current.GoToAsync(arg)); break;
+                case "go": Phone.Run(() => Shell.Current.GoToAsync(arg).ContinueWith(t => Console.WriteLine($"[error] {t.Exception.InnerException.Message}"), TaskContinuationOptions.OnlyOnFaulted)); break;
                 case "back": Phone.Run(() => { if (Page is CYBERO.MobileMaui.Controls.Popups.BasePopupPage) Shell.Current.Navigation.PopModalAsync(); else Shell.Current.SendBackButtonPressed(); }); break;
                 case "set": Phone.Run(() => Set(arg)); break;
                 case "tap": Phone.Run(() => Tap(arg)); break;
