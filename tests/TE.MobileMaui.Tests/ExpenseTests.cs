@@ -15,8 +15,6 @@ public class ExpenseTests
 {
     static Expense Row(long user, string note, DateTime fecha) => new() { Guid = user + note, IdUsuario = user, Monto = 10, Observacion = note, Fecha = fecha, Synced = true, ServerIdGasto = 0 };
 
-    static List<Expense> Local(TestPhone phone) => phone.Service<DatabaseContext>().GetItemsAsync<Expense>(x => true).Result;
-
     static TestPhone WithCamera(string email)
     {
         var photo = Path.Combine(Directory.CreateTempSubdirectory("te-camera").FullName, "receipt.jpg");

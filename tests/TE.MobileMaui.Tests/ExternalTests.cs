@@ -15,7 +15,6 @@ namespace TE.MobileMaui.Tests;
 
 public class ExternalTests
 {
-    static List<Expense> Local(TestPhone phone) => phone.Service<DatabaseContext>().GetItemsAsync<Expense>(x => true).Result;
 
     static object External(int task, long user, string guid, double total) => new { IdTarea = task, IdUsuario = user, Guid = guid, Fecha = new DateTime(2026, 12, 1), Deleted = false, Fechamod = 100, Total = total, IdMonedaOrigen = "CLP", Observacion = "obs " + guid, URLOrigen = "https://origin.example/" + guid, Titulo = "t " + guid, NombreOrigen = "n" };
 

@@ -27,8 +27,6 @@ public class SyncTests
 
     static void Sync(TestPhone phone) => Await(() => phone.Service<ISyncHelper>().Sync());
 
-    static List<Expense> Local(TestPhone phone) => phone.Service<DatabaseContext>().GetItemsAsync<Expense>(x => true).Result;
-
     [Fact]
     public async Task Sync_RegistersDevice_PushesLocal_PullsServerChanges_DownloadsImages()
     {

@@ -94,6 +94,11 @@ public class TestPhone
 
     public T Service<T>() => Phone.Services.GetRequiredService<T>();
 
+    /// <summary>
+    /// Every stored expense row of this phone, soft-deleted ones included.
+    /// </summary>
+    public static List<CYBERO.MobileMaui.Models.Expense> Local(TestPhone phone) => phone.Service<CYBERO.MobileMaui.Data.DatabaseContext>().GetItemsAsync<CYBERO.MobileMaui.Models.Expense>(x => true).Result;
+
     public static JArray ServerFile(string name) => File.Exists(Path.Combine(ServerData, name)) ? JArray.Parse(File.ReadAllText(Path.Combine(ServerData, name))) : new JArray();
 
     public static void WriteServerFile(string name, object value) => File.WriteAllText(Path.Combine(ServerData, name), Newtonsoft.Json.JsonConvert.SerializeObject(value));
