@@ -14,7 +14,6 @@ namespace CYBERO.MobileMaui
 
 
             // MAIN
-            Routing.RegisterRoute("DashboardPage", typeof(DashboardPage));
             // These routes can be pushed onto any section with Shell navigation, unlike the menu
             // routes declared in AppShell.xaml.
             Routing.RegisterRoute("ExpensePage", typeof(ExpensePage));

@@ -77,6 +77,8 @@ public partial class CameraPageViewModel : BaseViewModel, IQueryAttributable
             var path = Path.Combine(FileSystem.AppDataDirectory, System.Guid.NewGuid().ToString("N") + ".jpg");
             using (var file = File.Create(path))
                 await photo.CopyToAsync(file);
+            // The list cards show the thumbnail beside the photo (Expense.ImagenSmall's "_s" rule).
+            File.Copy(path, path.Replace(".jpg", "_s.jpg"));
             await cameraView.StopCameraAsync();
 
             if (!isMagicScan)

@@ -18,6 +18,18 @@ public partial class ExpensesPage : ContentPage
         BindingContext = viewModel;
         this.viewModel = viewModel;
         WeakReferenceMessenger.Default.Register<PushNotificationReceived>(this, OnPushNotificationReceived);
+
+        // Deleting acts on the selected cards, so it is offered only while cards are selected.
+        var deleteItem = new ToolbarItem { Text = AppTranslations.ExpensesEliminar, Command = viewModel.DeleteCommand };
+        viewModel.PropertyChanged += (s, e) =>
+        {
+            if (e.PropertyName != nameof(ExpensesViewModel.SelectionMode))
+                return;
+            if (viewModel.SelectionMode == SelectionMode.Multiple)
+                ToolbarItems.Add(deleteItem);
+            else
+                ToolbarItems.Remove(deleteItem);
+        };
     }
 
     /// <summary>

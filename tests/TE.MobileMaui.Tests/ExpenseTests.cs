@@ -99,7 +99,7 @@ public class ExpenseTests
     public void ReceiptPhoto_ReturnsToTheFormWithTheFile_ViewerGoesBackKeepingIt_SaveUploadsIt()
     {
         var phone = WithCamera("photo@example.com");
-        phone.Do("go //ExpensesPage", "go ExpensePage", "set Monto 30", "set Observacion Hotel", "tap Comprobante", "tap Close");
+        phone.Do("tap Nuevo gasto", "set Monto 30", "set Observacion Hotel", "tap Comprobante", "tap Close");
         Assert.Equal("Hotel", ((ExpensePageViewModel)Current.BindingContext).Observacion);
 
         phone.Do("tap Comprobante", "tap TakePhoto");
@@ -114,9 +114,13 @@ public class ExpenseTests
         Assert.Equal("30", ((ExpensePageViewModel)Current.BindingContext).Monto);
 
         phone.Do("tap Save", "wait 0.5");
+        Assert.IsType<DashboardPage>(Current);
+        Assert.Contains("\"Hotel\"", phone.Do("go //ExpensesPage", "show"));
         var stored = ServerFile("expenses.json").Single(e => (string)e["Observacion"] == "Hotel");
         Assert.True(File.Exists(Path.Combine(ServerData, "files", Path.GetFileName((string)stored["ImagenUrl"]))));
-        Assert.False(Assert.Single(Local(phone)).UploadImage);
+        var local = Assert.Single(Local(phone));
+        Assert.False(local.UploadImage);
+        Assert.True(File.Exists(local.ImagenSmall));
     }
 
     [Fact]
@@ -132,6 +136,7 @@ public class ExpenseTests
 
         var scan = Assert.Single(Local(phone));
         Assert.True(scan.ScanImage && scan.Scanning && scan.Synced);
+        Assert.True(File.Exists(scan.ImagenSmall));
         Assert.Contains(ServerFile("expenses.json"), e => (string)e["Guid"] == scan.Guid && (bool)e["ScanImage"]);
         Assert.Contains("Completar manualmente", phone.Do("show"));
 
@@ -165,7 +170,9 @@ public class ExpenseTests
         var phone = SignedIn("delete@example.com");
         phone.Do("go //ExpensesPage", "go ExpensePage", "set Monto 8", "set Observacion Cafe", "tap Save", "wait 0.5");
         var guid = Assert.Single(Local(phone)).Guid;
-        phone.Do("hold 0", "tap Delete");
+        Assert.DoesNotContain("toolbar \"Eliminar\"", phone.Do("show"));
+        Assert.Contains("toolbar \"Eliminar\"", phone.Do("hold 0", "show"));
+        Assert.DoesNotContain("toolbar \"Eliminar\"", phone.Do("tap Eliminar", "show"));
         Assert.Empty(Local(phone));
         Assert.Contains(ServerFile("expenses.json"), e => (string)e["Guid"] == guid && (bool)e["Deleted"]);
     }
