@@ -168,12 +168,12 @@ namespace CYBERO.MobileMaui.Helpers
                         if (expense.Deleted == false)
                         {
                             // Overwrites the local row from the server copy, keeping local image
-                            // paths only when the URL is unchanged.
+                            // paths and a pending download only when the URL is unchanged.
                             var expenseNew = (Expense)expense.ShallowCopy();
                             expenseNew.ServerIdGasto = expense.ID;
                             expenseNew.IdUsuario = App.UserSettingDetails.IdUsuario;
-                            expenseNew.ImagenBigDownloaded = true;
-                            expenseNew.ImagenSmallDownloaded = true;
+                            expenseNew.ImagenBigDownloaded = expenseFound.ImagenBigDownloaded;
+                            expenseNew.ImagenSmallDownloaded = expenseFound.ImagenSmallDownloaded;
                             var url = "";
                             if (!String.IsNullOrEmpty(expense.ImagenUrl))
                             {

@@ -121,6 +121,10 @@ public class ExpenseTests
         var local = Assert.Single(Local(phone));
         Assert.False(local.UploadImage);
         Assert.True(File.Exists(local.ImagenSmall));
+
+        // A new photo for the synced expense: the next sync still leaves its card a file.
+        phone.Do("touch 0", "tap ViewReceipt", "tap Tomar otra foto", "tap TakePhoto", "tap Save", "wait 0.5", "tap Refresh", "wait 0.5");
+        Assert.True(File.Exists(Assert.Single(Local(phone)).ImagenSmall));
     }
 
     [Fact]
