@@ -60,8 +60,7 @@ public class ExpenseTests
 
         await db.AddItemAsync(Row(user, "arrived", new DateTime(2026, 11, 23)));
         Phone.Run(() => WeakReferenceMessenger.Default.Send(new UpdateExpensesListMessage(null)));
-        Phone.Settle();
-        Assert.Contains("\"arrived\"", phone.Do("show"));
+        Assert.True(Eventually(() => phone.Do("show").Contains("\"arrived\"")));
 
         phone.Do("touch 2");
         Assert.IsType<ExpensePage>(Current);
