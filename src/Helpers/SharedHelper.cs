@@ -55,13 +55,15 @@ namespace CYBERO.MobileMaui.Helpers
                 _syncHelper.Sync();
                 await Shell.Current.GoToAsync("//DashboardPage");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Not awaited. The content is read as a server error body to show its Message.
+                // Not awaited. Content that is a server error body shows its Message; any other
+                // failure shows its own message.
                 Logout();
-                var resultAPI = JsonConvert.DeserializeObject<SyncError>(content);
+                SyncError resultAPI = null;
+                try { resultAPI = JsonConvert.DeserializeObject<SyncError>(content); } catch (JsonException) { }
                 var cts = new System.Threading.CancellationTokenSource();
-                await Toast.Make(resultAPI.Message).Show(cts.Token);
+                await Toast.Make(resultAPI?.Message ?? ex.Message).Show(cts.Token);
             }
         }
 

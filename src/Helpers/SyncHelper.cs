@@ -269,14 +269,14 @@ namespace CYBERO.MobileMaui.Helpers
         private async Task<string> downloadImagen(string fileName, string fileNameMobile, int width, int height, int resolution)
         {
             // Path order is height then width, while callers pass width then height.
-            var stream = await _expenseService.GetExpenseImage(Services.UtilService.APP_URL + "/comprobantes/" + fileName + "/" + height + "/" + width + "/" + resolution + "/blob.jpg");
+            using var stream = await _expenseService.GetExpenseImage(Services.UtilService.APP_URL + "/comprobantes/" + fileName + "/" + height + "/" + width + "/" + resolution + "/blob.jpg");
 
             var folder = Microsoft.Maui.Storage.FileSystem.AppDataDirectory;
             // Dashes are stripped from the local file name.
             var newFilePath = folder + "/" + fileNameMobile.Replace("-", "");
 
-            // OpenWrite does not truncate; a shorter file leaves old bytes at the end.
-            using (var outputStream = System.IO.File.OpenWrite(newFilePath))
+            // Create truncates, so a shorter file leaves no old bytes at the end.
+            using (var outputStream = System.IO.File.Create(newFilePath))
             {
                 // Assumes a seekable stream; rewinds before copying.
                 stream.Seek(0, System.IO.SeekOrigin.Begin);
@@ -287,12 +287,12 @@ namespace CYBERO.MobileMaui.Helpers
 
         private async Task<string> downloadFile(string fileName, string url)
         {
-            var stream = await _expenseService.GetExpenseImage(url);
+            using var stream = await _expenseService.GetExpenseImage(url);
 
             string folder = Microsoft.Maui.Storage.FileSystem.AppDataDirectory;
             var newFilePath = folder + "/" + fileName.Replace("-", "");
 
-            using (var outputStream = System.IO.File.OpenWrite(newFilePath))
+            using (var outputStream = System.IO.File.Create(newFilePath))
             {
                 stream.Seek(0, System.IO.SeekOrigin.Begin);
                 await stream.CopyToAsync(outputStream);

@@ -58,9 +58,11 @@ public class ExpenseService : IExpenseService
         }
         catch (WebException ex)
         {
-            // Only a 401 triggers one refresh and one retry. If the retry fails, its exception
+            // Only a 401 triggers one refresh and one retry; any other web failure, one with no
+            // response too, leaves with its own exception. If the retry fails, its exception
             // leaves the method unchanged, because the sibling catch below does not handle it.
-            bool auth = (ex.Response as HttpWebResponse).StatusCode == HttpStatusCode.Unauthorized;
+            bool auth = (ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized;
+            if (!auth) throw;
             if (auth)
             {
                 var reAuth = await BaseRequests.ReAuthenticate(App.UserSettingDetails.RefreshToken);
@@ -78,7 +80,7 @@ public class ExpenseService : IExpenseService
         }
         catch (Exception)
         {
-            throw new Exception("invalid_token");
+            throw;
         }
     }
 
@@ -153,7 +155,7 @@ public class ExpenseService : IExpenseService
             requestStream.Flush();
         }
 
-        HttpWebResponse response = (HttpWebResponse)await request.GetResponseAsync();
+        using HttpWebResponse response = (HttpWebResponse)await request.GetResponseAsync();
         result = new StreamReader(response.GetResponseStream()).ReadToEnd();
         // Only 202 Accepted counts as success. Any other status that reaches here has its body
         // read as a SyncError, and that message is thrown.
@@ -219,6 +221,8 @@ public class ExpenseService : IExpenseService
             // Here an auth failure is recognised by the exception message containing DeniedAuth,
             // not by a status code.
             bool auth = ex.Message.Contains(BaseRequests.DeniedAuth);
+            // Any other failure leaves with its own exception.
+            if (!auth) throw;
             if (auth)
             {
                 var reAuth = await BaseRequests.ReAuthenticate(App.UserSettingDetails.RefreshToken);
@@ -293,7 +297,7 @@ public class ExpenseService : IExpenseService
                 requestStream.Flush();
             }
 
-            HttpWebResponse response = (HttpWebResponse)await request.GetResponseAsync();
+            using HttpWebResponse response = (HttpWebResponse)await request.GetResponseAsync();
             result = new StreamReader(response.GetResponseStream()).ReadToEnd();
             if (response.StatusCode == HttpStatusCode.Accepted)
             {
@@ -338,7 +342,7 @@ public class ExpenseService : IExpenseService
     {
         using (var httpClient = new HttpClient())
         {
-            var stream = await httpClient.GetStreamAsync(url);
+            using var stream = await httpClient.GetStreamAsync(url);
 
             MemoryStream memoryStream = new MemoryStream();
             // After CopyTo the stream's position is at its end, so callers must rewind it before

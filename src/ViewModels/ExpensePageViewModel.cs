@@ -105,8 +105,8 @@ public partial class ExpensePageViewModel : BaseViewModel, IQueryAttributable
             {
                 currentExpense.Fecha = Fecha;
                 currentExpense.IdMoneda = SelectedMoneda;
-                // Parses with the current culture. An unparsable amount throws into the empty
-                // catch, so nothing is saved and no message is shown.
+                // Parses with the current culture. An unparsable amount throws, so nothing is saved
+                // and the error shows as a toast.
                 currentExpense.Monto = double.Parse(Monto);
                 // SelectedTipo must be non-null here. LoadData sets it to null for a Tipo outside
                 // the list.
@@ -146,8 +146,9 @@ public partial class ExpensePageViewModel : BaseViewModel, IQueryAttributable
             }
 
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            App.ShowToast(ex.Message);
         }
         finally
         {

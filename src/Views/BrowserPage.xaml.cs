@@ -66,14 +66,13 @@ public partial class BrowserPage : ContentPage
     protected override bool OnBackButtonPressed()
     {        
         base.OnBackButtonPressed();        
-        // Back moves within the web history while possible and always reports the press as
-        // handled.
+        // Back moves within the web history while possible; without history the press goes on
+        // to the shell, which leaves the page.
         if (webView.CanGoBack)
         {
             webView.GoBack();             
             return true;
         }
-        base.OnBackButtonPressed();
-        return true;
+        return base.OnBackButtonPressed();
     }
 }

@@ -75,7 +75,7 @@ public class ExpenseTests
         Assert.Contains("[toast] Complete el monto", screen);
         Assert.DoesNotContain("Complete la observación", screen);
         Assert.Contains("[toast] Complete la observación", phone.Do("set Monto 12.5", "tap Save"));
-        phone.Do("set Monto doce", "set Observacion Taxi", "tap Save");
+        Assert.Contains("[toast] The input string 'doce'", phone.Do("set Monto doce", "set Observacion Taxi", "tap Save"));
         Assert.Empty(Local(phone));
         Assert.IsType<ExpensePage>(Current);
 

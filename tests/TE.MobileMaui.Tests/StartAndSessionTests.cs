@@ -35,6 +35,8 @@ public class StartAndSessionTests
         var screen = phone.Do("tap Login", $"web {BaseUrl}/saml/login?email=no-es-correo", "wait 2.5");
         Assert.Contains("[toast] El correo", screen);
         Assert.IsType<LoginPage>(Current);
+        Assert.Contains("[toast] Unexpected character", phone.Do("link https://mobilelink.example/login?token=notjson", "wait 3"));
+        Assert.IsType<LoginPage>(Current);
 
         phone.Do("tap Login", $"web {BaseUrl}/saml/login?email=sso@example.com", "wait 2.5");
         Assert.IsType<DashboardPage>(Current);

@@ -77,6 +77,18 @@ public class SyncTests
         var reports = ServerFile("errors.json").Count;
         Assert.True(reports > 0);
 
+        // A send or scan that fails for another reason than the session keeps its own error.
+        var user = App.UserSettingDetails.IdUsuario;
+        var missing = new Expense { Guid = user + "missing", IdUsuario = user, Fecha = DateTime.Today, UploadImage = true, Imagen = Path.Combine(phone.Data, "missing.jpg"), ImagenBigDownloaded = true };
+        var service = phone.Service<CYBERO.MobileMaui.Services.IExpenseService>();
+        await Assert.ThrowsAsync<FileNotFoundException>(() => service.SendExpense(missing));
+        await Assert.ThrowsAsync<FileNotFoundException>(() => service.ScanExpense(missing));
+        var send = typeof(CYBERO.MobileMaui.Services.ExpenseService).GetField("EXPENSESEND_URI", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        var address = send.GetValue(null);
+        send.SetValue(null, "http://127.0.0.1:1/expense/sendExpense");
+        try { Assert.Null((await Assert.ThrowsAsync<System.Net.WebException>(() => service.SendExpense(new Expense { Guid = user + "offline", IdUsuario = user }))).Response); }
+        finally { send.SetValue(null, address); }
+
         App.UserSettingDetails.Token = "Bearer expired";
         App.UserSettingDetails.RefreshToken = "unknown";
         Sync(phone);

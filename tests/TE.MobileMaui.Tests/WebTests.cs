@@ -35,6 +35,7 @@ public class WebTests
         phone.Do("back");
 
         Assert.Contains("page: BrowserPage \"Nueva rendición\"", phone.Do("tap Nuevo", "show"));
+        Assert.Contains("page: BrowserPage \"Rendiciones\"", phone.Do("back", "show"));
         App.UserSettingDetails.ShowRendTcNew = true;
         Assert.Contains($"/mobile/NuevaRendicionTc?token={token} (200)", phone.Do("go //Anticipos", "go //Rendiciones", "tap Nuevo", "show"));
         Assert.Contains("Nuevo anticipo", phone.Do("go //Anticipos", "tap Nuevo", "show"));
