@@ -69,10 +69,10 @@ public class SyncTests
     {
         var phone = SignedIn("fail@example.com");
         var lastSync = App.UserSettingDetails.LastSyncCloud;
-        var expenses = File.ReadAllText(Path.Combine(ServerData, "expenses.json"));
+        var expenses = ServerFile("expenses.json");
         File.WriteAllText(Path.Combine(ServerData, "expenses.json"), "{ broken");
         try { Sync(phone); }
-        finally { File.WriteAllText(Path.Combine(ServerData, "expenses.json"), expenses); }
+        finally { WriteServerFile("expenses.json", expenses); }
         Assert.Equal(lastSync, App.UserSettingDetails.LastSyncCloud);
         var reports = ServerFile("errors.json").Count;
         Assert.True(reports > 0);
